@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.IO;
+
+namespace Belveza.Imaging.Barcode
+{
+    /// <summary>
+    /// Searches for stacks in a directory based on a regular expression 
+    /// </summary>
+    public class StackBuilder
+    {
+        private string m_inputDir = null;
+        private Regex m_stackRegEx = null;
+
+        /// <summary>
+        /// The default pattern takes a "doc" name with 20 digits as the stack and the following 3
+        /// digits as the page index.
+        /// </summary>
+        public StackBuilder(string inputDir) :
+            this( inputDir, @"(doc[0-9]{20})_([0-9]{3})" )
+        {            
+        }
+        public StackBuilder(string inputDir, string stackRegEx)
+        {
+            m_inputDir = inputDir;
+            m_stackRegEx = new Regex(stackRegEx);
+        }
+
+        public Stack[] GetStacks()
+        {
+            // Stack names are grouped case-insensitively, so "DOC…" and "doc…" land in one stack.
+            Dictionary<string, Stack> d = new Dictionary<string, Stack>(StringComparer.CurrentCultureIgnoreCase);
+
+            foreach (string fileName in Directory.GetFiles(m_inputDir))
+            {
+                string ext = Path.GetExtension(fileName);
+
+                    // The extension check is case-sensitive, so ".TIF" or ".PDF" files are
+                    // ignored.
+                    if (ext == ".pdf" || ext == ".tif")
+                    {
+                        // Matching runs on the full path, so directory names can also match the
+                        // pattern.
+                        Match m = m_stackRegEx.Match(fileName);
+
+                        if (m.Success)
+                        {
+                            string stackName = m.Groups[1].Value;
+                            string pageIndex = m.Groups[2].Value;
+                            Stack st = null;
+
+                            if (d.ContainsKey(stackName))
+                            {
+                                st = d[stackName];
+                            }
+                            else
+                            {
+                                st = new Stack() { Name = stackName };
+                                d.Add(stackName, st);
+                            }
+
+                            StackFile sf = new StackFile() { FileName = fileName };
+
+                            if (!String.IsNullOrEmpty(pageIndex))
+                            {
+                                // An index of "000" trims to an empty string, which
+                                // Convert.ToInt32 turns into 0.
+                                sf.PageIndex = Convert.ToInt32(pageIndex.TrimStart(new [] { '0' }));
+                            }
+
+                            st.Files.Add(sf);
+                        }                                               
+                    }                
+            }
+
+
+
+            // Stack order follows dictionary order and is not sorted by name.
+            return d.Values.ToArray();
+        }
+    }
+}
