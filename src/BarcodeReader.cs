@@ -352,7 +352,7 @@ namespace Belveza.Imaging.Barcode
 				engines = new BarcodeEngine[profileNames.Length];
 				for (int p = 0; p < profileNames.Length; p++)
 				{
-					engines[p] = (BarcodeEngine)Activator.CreateInstance(engineType, new object[] { profileNames[p], m_profileFileName });
+					engines[p] = (BarcodeEngine)Activator.CreateInstance(engineType, new object[] { profileNames[p], m_profileFileName, renderDPI });
 				}
 			}
 
@@ -565,6 +565,7 @@ namespace Belveza.Imaging.Barcode
 						coll[i].PostboxLineId = postBoxLineIds[i];
 						if ((m_appendPagesMode & AppendPagesMode.WriteToKeywording) == AppendPagesMode.WriteToKeywording)
 						{
+							eso.PrepareObjectEx(-1, coll[i].PostboxLineId, 0);
 							if (coll[i].Barcodes.Count == 0)
 								eso.ObjShort = "---";
 							else

@@ -129,6 +129,13 @@ namespace Belveza.Imaging.Barcode
 
         private void FormInputBox_Load(object sender, System.EventArgs e)
         {
+            RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\ELO Digital\SWXBarcodeLib\InputBox");
+            if (key != null)
+            {
+                this.Top = (int)key.GetValue("Top", this.Top);
+                this.Left = (int)key.GetValue("Left", this.Left);
+                key.Close();
+            }
         }
 
         public string BarcodeNumber
