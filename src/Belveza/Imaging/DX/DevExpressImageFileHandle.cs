@@ -51,36 +51,65 @@ namespace Belveza.Imaging.DX
         }
 
         /// <summary>
-        /// A PDF page is rendered at dpi on white; an image frame is returned as stored.
+        /// A PDF page is rendered at dpi on white; an image frame is returned as stored (a file
+        /// that stores no resolution is taken at dpi). The bitmap is 32 bit PArgb with its
+        /// resolution set, the form ImageTools.ConvertToMonochrome takes as it is.
         /// </summary>
         public BitmapHandle GetPageImage(float dpi)
         {
+            byte[] bgra;
+            int width, height;
+            float dpiX = dpi, dpiY = dpi;
             if (m_image != null)
             {
                 m_image.SelectActiveFrame(FrameDimension.Page, m_pageIndex);
-                Bitmap frame = new Bitmap(m_image);
-                // A file that stores no resolution is taken at dpi.
-                bool stored = m_image.HorizontalResolution > 0 && m_image.VerticalResolution > 0;
-                frame.SetResolution(stored ? m_image.HorizontalResolution : dpi, stored ? m_image.VerticalResolution : dpi);
-                return new BitmapHandle(frame);
+                if (m_image.HorizontalResolution > 0 && m_image.VerticalResolution > 0)
+                {
+                    dpiX = m_image.HorizontalResolution;
+                    dpiY = m_image.VerticalResolution;
+                }
+                using (Bitmap frame = new Bitmap(m_image))
+                {
+                    width = frame.Width;
+                    height = frame.Height;
+                    bgra = new byte[width * height * 4];
+                    copyRows(frame, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb, bgra);
+                }
+            }
+            else
+            {
+                using (IDocReader doc = DocLib.Instance.GetDocReader(m_fileName, new PageDimensions(dpi / 72.0)))
+                using (IPageReader page = doc.GetPageReader(m_pageIndex))
+                {
+                    width = page.GetPageWidth();
+                    height = page.GetPageHeight();
+                    bgra = page.GetImage(new NaiveTransparencyRemover(255, 255, 255));
+                }
             }
 
-            using (IDocReader doc = DocLib.Instance.GetDocReader(m_fileName, new PageDimensions(dpi / 72.0)))
-            using (IPageReader page = doc.GetPageReader(m_pageIndex))
+            // Filled through LockBits, not Graphics: libgdiplus crashes rotating a PArgb bitmap
+            // that a Graphics has drawn on.
+            Bitmap bmp = new Bitmap(width, height, PixelFormat.Format32bppPArgb);
+            copyRows(bmp, ImageLockMode.WriteOnly, bmp.PixelFormat, bgra);
+            bmp.SetResolution(dpiX, dpiY);
+            return new BitmapHandle(bmp);
+        }
+
+        /// <summary>
+        /// Copies the rows of a 32 bit bitmap out of it (ReadOnly) or into it (WriteOnly).
+        /// </summary>
+        private static void copyRows(Bitmap bmp, ImageLockMode mode, PixelFormat format, byte[] bgra)
+        {
+            int rowLength = bmp.Width * 4;
+            BitmapData data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), mode, format);
+            for (int y = 0; y < bmp.Height; y++)
             {
-                int width = page.GetPageWidth();
-                int height = page.GetPageHeight();
-                byte[] bgra = page.GetImage(new NaiveTransparencyRemover(255, 255, 255));
-                Bitmap bmp = new Bitmap(width, height, PixelFormat.Format32bppArgb);
-                BitmapData data = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, bmp.PixelFormat);
-                for (int y = 0; y < height; y++)
-                {
-                    Marshal.Copy(bgra, y * width * 4, data.Scan0 + y * data.Stride, width * 4);
-                }
-                bmp.UnlockBits(data);
-                bmp.SetResolution(dpi, dpi);
-                return new BitmapHandle(bmp);
+                if (mode == ImageLockMode.ReadOnly)
+                    Marshal.Copy(data.Scan0 + y * data.Stride, bgra, y * rowLength, rowLength);
+                else
+                    Marshal.Copy(bgra, y * rowLength, data.Scan0 + y * data.Stride, rowLength);
             }
+            bmp.UnlockBits(data);
         }
 
         public void Dispose()
