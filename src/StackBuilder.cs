@@ -65,9 +65,9 @@ namespace Belveza.Imaging.Barcode
 
                             if (!String.IsNullOrEmpty(pageIndex))
                             {
-                                // An index of "000" trims to an empty string, which
-                                // Convert.ToInt32 turns into 0.
-                                sf.PageIndex = Convert.ToInt32(pageIndex.TrimStart(new [] { '0' }));
+                                // Leading zeros parse away, e.g. "007" gives 7 and "000"
+                                // gives 0.
+                                sf.PageIndex = Convert.ToInt32(pageIndex);
                             }
 
                             st.Files.Add(sf);
