@@ -87,7 +87,7 @@ namespace BarcodeSplitterTests
         }
 
         [Fact]
-        public void LicenseRequestReportsTheUsageAndPassesOnARefusal()
+        public async Task LicenseRequestReportsTheUsageAndPassesOnARefusal()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -101,16 +101,15 @@ namespace BarcodeSplitterTests
                 Task<HttpListenerContext> incoming = server.GetContextAsync();
                 Task send = Task.Run(() => new LicenseRequest().Send("http://127.0.0.1:" + port + "/license", 7));
 
-                Assert.True(incoming.Wait(10000));
-                HttpListenerContext context = incoming.Result;
+                Assert.Same(incoming, await Task.WhenAny(incoming, Task.Delay(10000)));
+                HttpListenerContext context = await incoming;
                 Assert.Equal(Environment.UserName, context.Request.QueryString["username"]);
                 Assert.Equal("7", context.Request.QueryString["barcodecount"]);
                 Assert.Equal(Environment.MachineName, context.Request.QueryString["computername"]);
                 context.Response.StatusCode = 403;
                 context.Response.Close();
 
-                AggregateException refused = Assert.Throws<AggregateException>(() => send.Wait(10000));
-                Assert.IsType<WebException>(refused.InnerException);
+                await Assert.ThrowsAsync<WebException>(() => send);
             }
         }
     }
