@@ -25,12 +25,7 @@ namespace Belveza.Imaging.DX
         public DevExpressImageFileHandle(string fileName)
         {
             m_fileName = fileName;
-            if (!isPdf) m_image = Image.FromFile(fileName);
-        }
-
-        private bool isPdf
-        {
-            get { return string.Compare(Path.GetExtension(m_fileName), ".pdf", true) == 0; }
+            if (string.Compare(Path.GetExtension(fileName), ".pdf", true) != 0) m_image = Image.FromFile(fileName);
         }
 
         public int GetPageCount()
