@@ -10,6 +10,10 @@ namespace Belveza.Imaging.BarcodeLegacy
         /// </summary>
         Horizontal = 1,
         /// <summary>
+        /// Top to bottom: the page is turned a quarter.
+        /// </summary>
+        Vertical = 2,
+        /// <summary>
         /// Right to left: the page is upside down.
         /// </summary>
         ForwardInverted = 4,
