@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -104,12 +103,7 @@ namespace BarcodeSplitterTests
             Assert.Throws<Exception>(() => reader.ExportFiles(export, false, true));
             Assert.Empty(Directory.GetFiles(s.Dir, "up*"));
 
-            using (Bitmap page = Scans.Page("SIDE-1"))
-            {
-                page.RotateFlip(RotateFlipType.Rotate90FlipNone);
-                page.Save(s.Path("side.tif"), ImageFormat.Tiff);
-            }
-            reader.ReadBarcodes(new[] { s.Path("side.tif") });
+            reader.ReadBarcodes(new[] { s.Tif("side.tif", RotateFlipType.Rotate90FlipNone, "SIDE-1") });
             Assert.Equal(1, reader.ExportFiles(export, false, true));
             using (FileStream fs = File.OpenRead(Path.Combine(export, "SIDE-1_side.xml")))
                 Assert.Equal(BarcodeReadDirection.Vertical, Assert.Single(((BarcodeResult)new XmlSerializer(typeof(BarcodeResult)).Deserialize(fs)).Barcodes).Direction);

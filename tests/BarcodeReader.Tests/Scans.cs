@@ -56,7 +56,19 @@ namespace BarcodeSplitterTests
 
         public string Tif(string name, params string[] codes)
         {
-            using (Bitmap bmp = Page(codes)) bmp.Save(Path(name), ImageFormat.Tiff);
+            return Tif(name, RotateFlipType.RotateNoneFlipNone, codes);
+        }
+
+        /// <summary>
+        /// A page of those codes, turned as given (a scan fed in sideways or upside down).
+        /// </summary>
+        public string Tif(string name, RotateFlipType turn, params string[] codes)
+        {
+            using (Bitmap bmp = Page(codes))
+            {
+                bmp.RotateFlip(turn);
+                bmp.Save(Path(name), ImageFormat.Tiff);
+            }
             return Path(name);
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using Belveza.Imaging.Barcode;
@@ -173,11 +172,7 @@ namespace BarcodeSplitterTests
         [Fact]
         public void AutoRotateTurnsAnUpsideDownPage()
         {
-            using (Bitmap bmp = Scans.Page("R"))
-            {
-                bmp.RotateFlip(RotateFlipType.Rotate180FlipNone);
-                bmp.Save(s.Path("a.tif"), ImageFormat.Tiff);
-            }
+            s.Tif("a.tif", RotateFlipType.Rotate180FlipNone, "R");
             s.Tif("b.tif");
 
             split("-silent", "-autorotate", "-writemetafiles");
