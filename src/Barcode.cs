@@ -55,6 +55,14 @@ namespace Belveza.Imaging.Barcode
 			return this.CompareTo(other) == 0;
 		}
 
+		/// <summary>
+		/// Hashes the text as Equals compares it, so equal barcodes meet in sets and as keys.
+		/// </summary>
+		public override int GetHashCode()
+		{
+			return Text == null ? 0 : StringComparer.CurrentCultureIgnoreCase.GetHashCode(Text);
+		}
+
 		public override string ToString()
 		{
 			return Text;

@@ -127,6 +127,7 @@ namespace Belveza.Imaging.Barcode
 						}
 
 						i++;
+						fillCount++;
 					}
 
 					if (fillCount < Math.Max(1, options.DocMinPageCount))
@@ -153,8 +154,8 @@ namespace Belveza.Imaging.Barcode
 						if (docAppendFiles.Count > 1)
 						{
 							ImageTools.ClipPages(docAppendFiles.ToArray(), this.getClipFileName(docAppendFiles[0], docCount++));
-							// The merged output replaces the first page's file name in the
-							// barcoded result.
+							// The merged output, numbered beside the first page, replaces its file
+							// name in the barcoded result.
 							lastBarcodeResult.FileName = ImageTools.LastOutputFileName;
 						}
 
@@ -246,7 +247,7 @@ namespace Belveza.Imaging.Barcode
 				}
 
 				br.SaveToXmlFile(outputXmlName);
-				br.FileName = sourceFileName;
+				if (!moveFiles) br.FileName = sourceFileName;
 				retCount++;
 			}
 
@@ -321,7 +322,7 @@ namespace Belveza.Imaging.Barcode
 		{
 			string ext = Path.GetExtension(input);
 			string res = Path.GetFileNameWithoutExtension(input) + "-" + docIndex.ToString("0000") + ext;
-			return input;
+			return Path.Combine(Path.GetDirectoryName(input), res);
 		}
 
 		/// <summary>
@@ -339,7 +340,7 @@ namespace Belveza.Imaging.Barcode
 			else if (m_barcodeEngine == BarcodeEngineType.ZXing)
 				throw new ArgumentException("ZXing engine is not supported yet");
 			else
-				throw new ArgumentException("Invalid barcode engine " + engineType);
+				throw new ArgumentException("Invalid barcode engine " + m_barcodeEngine);
 
 			// A non-empty profile name goes whole to a single engine. The '|' split list is only
 			// used for the "Default" fallback.

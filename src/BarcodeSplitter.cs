@@ -192,15 +192,15 @@ namespace Belveza.Imaging.Barcode
         }
 
         /// <summary>
-        /// Fixed mode runs only when the minimum equals the maximum. A missing maximum becomes -1,
-        /// which never matches a minimum of 0 or more, so it falls to variable mode.
+        /// Fixed mode runs only when a minimum above 0 equals the maximum. A missing maximum becomes
+        /// -1, which never matches, so it falls to variable mode.
         /// </summary>
         public BarcodeSplitPreviewResult[] PreviewDocuments(BarcodeResultCollection coll)
         {
             List<BarcodeSplitPreviewResult> ret = new List<BarcodeSplitPreviewResult>();
 
             int maxPageCount = m_clipOptions.DocMaxPageCount.HasValue ? m_clipOptions.DocMaxPageCount.Value : -1;
-            if (m_clipOptions.DocMinPageCount == maxPageCount)
+            if (m_clipOptions.DocMinPageCount > 0 && m_clipOptions.DocMinPageCount == maxPageCount)
             {
                 this.previewDocumentsFixedPage(coll, ret);
             }
@@ -231,6 +231,7 @@ namespace Belveza.Imaging.Barcode
                 foreach (var item in coll)
                 {
                     int pageCount = DevExpressTools.GetPageCount(item.FileName);
+                    int offset = mcoll.Count - 1;
                     foreach (var barcode in item.Barcodes)
                     {
                         string fileName = item.FileName + ":" + (barcode.PageIndex - 1);
@@ -266,8 +267,7 @@ namespace Belveza.Imaging.Barcode
 
                     // Adds the pages that have no barcode. Each one goes straight after the last
                     // known page of the same file, keeping page order; while no page of the file
-                    // has been seen, it is added at the end.
-                    int offset = -1;
+                    // has been seen, it goes before the file's first barcode page.
                     for (int pageIndex = 0; pageIndex < pageCount; pageIndex++) 
                     {
                         string fileName = item.FileName + ":" + pageIndex;
@@ -277,11 +277,7 @@ namespace Belveza.Imaging.Barcode
                             br = new BarcodeResult();
                             br.Duration = item.Duration;
                             br.FileName = fileName;
-                            if (offset == -1) mcoll.Add(br);
-                            else 
-                            { 
-                                mcoll.Insert(offset+1, br); offset++; 
-                            }
+                            mcoll.Insert(offset+1, br); offset++; 
                         }
                         else
                         {
@@ -380,8 +376,8 @@ namespace Belveza.Imaging.Barcode
             {
                 int pageCounter = 0;
                 BarcodeSplitPreviewResult docResult = new BarcodeSplitPreviewResult();
-                // With DocMinPageCount of 0 or less, the inner loop never runs and resultIndex
-                // never advances, so the outer loop does not end.
+                // PreviewDocuments comes here only with a DocMinPageCount above 0, so every pass
+                // takes at least one result.
                 while (pageCounter < m_clipOptions.DocMinPageCount)
                 {
                     BarcodeResult result = coll[resultIndex];
@@ -491,6 +487,7 @@ namespace Belveza.Imaging.Barcode
 
                 // Auto keeps the source format only for tif, tiff or pdf. Any other extension
                 // leaves Auto, and the output extension becomes ".auto".
+                format = m_clipOptions.OutputFormat;
                 if (format == OutputFormat.Auto)
                 {
                     if ((extension.EndsWith(".tif", StringComparison.CurrentCultureIgnoreCase)) || 
@@ -594,7 +591,7 @@ namespace Belveza.Imaging.Barcode
                                         // stripped of it.
                                         string backupTargetFile = Path.Combine(backupDir, Path.GetFileName(page.FileName));
                                         string backupSourceFile = page.FileName;
-                                        if (backupSourceFile.Contains(":")) 
+                                        if (pageIndexRegex.IsMatch(backupSourceFile)) 
                                             backupSourceFile = backupSourceFile.Substring(0, backupSourceFile.LastIndexOf(":"));
                                             File.Copy(backupSourceFile, backupTargetFile, true);
                                     }
@@ -818,7 +815,7 @@ namespace Belveza.Imaging.Barcode
 
                 string tmpFileName = typeof(BarcodeSplitter).Namespace + ".Resources." + templateName + ".txt";
                 DateTime docDate = DateTime.UtcNow;
-                string barcode = res.Barcode.ToString();
+                string barcode = res.Barcode == null ? String.Empty : res.Barcode.ToString();
                 Regex barcodeRegex = new Regex("#(?<Name>[a-zA-Z]+)");
                 CultureInfo ci = new CultureInfo("de-DE");
 

@@ -69,8 +69,8 @@ namespace Belveza.Imaging.Barcode
 
 			try
 			{
-				// With an empty input list nothing is appended, newImage stays null and the
-				// Dispose below throws.
+				// With an empty input list, or every input left out, nothing is appended and no
+				// output file is written.
 				if(options.InputFileNames.Length > 0)
 				{
 					//append all combinations of pagecounts
@@ -172,10 +172,12 @@ namespace Belveza.Imaging.Barcode
                                     }
 
                                     g.Dispose();
+                                    f.Dispose(); f2.Dispose(); format.Dispose();
 
                                     // The notice is reduced to 1 bit per pixel so it can be stored
                                     // with CCITT4 like scanned black and white pages.
                                     Bitmap bw = ImageTools.ConvertToMonochrome(bmp);
+                                    bmp.Dispose();
 
                                     ep.Param[1] = new EncoderParameter(Encoder.Compression, (long)EncoderValue.CompressionCCITT4);
                                     if (newImage == null)
@@ -207,22 +209,24 @@ namespace Belveza.Imaging.Barcode
                         }
 					}
 				}
+				if (newImage == null) return;
 				//save the final image (must be called for correct finish of the image)
 				newImage.Dispose();
-
-                // Inputs are deleted only after the merged file has been finished, and before it
-                // is moved into place.
-                if (options.DeleteFiles)
-                {
-                    DeleteFiles(options.InputFileNames, null);
-                }
 
                 // File.Move throws if the output name already exists.
                 System.IO.File.Move(outputfilename, options.OutputFileName);
                 LastOutputFileName = options.OutputFileName;
+
+                // Inputs are deleted only after the merged file has been moved into place.
+                if (options.DeleteFiles)
+                {
+                    DeleteFiles(options.InputFileNames, null);
+                }
 			}
 			catch(Exception ex)
 			{
+                if (newImage != null) newImage.Dispose();
+                File.Delete(outputfilename);
                 throw ex;
 			}
 
@@ -264,6 +268,7 @@ namespace Belveza.Imaging.Barcode
                 Graphics g=Graphics.FromImage(postconvImg);
                 g.DrawImage(img, new Rectangle(0,0, img.Width, img.Height), 0, 0, img.Width, img.Height, GraphicsUnit.Pixel);
                 g.Dispose();
+                postconvImg.SetResolution(img.HorizontalResolution, img.VerticalResolution);
                 img = postconvImg;
             }
             srcbmd = img.LockBits(new Rectangle(0, 0, img.Width, img.Height), ImageLockMode.ReadOnly, img.PixelFormat);
@@ -298,6 +303,7 @@ namespace Belveza.Imaging.Barcode
 			ticks = Environment.TickCount - ticks;
             img.UnlockBits(srcbmd);
             dstImg.UnlockBits(dstbmd);
+            if (img.PixelFormat != PixelFormat.Format32bppPArgb) img.Dispose(); // the 32 bit copy made above
 
             return dstImg;
         }

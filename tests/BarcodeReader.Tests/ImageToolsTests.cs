@@ -30,6 +30,11 @@ namespace BarcodeSplitterTests
             Assert.Equal(ImagingExceptionCode.MissingInputFileForClipping, ex.Code);
             Assert.Equal(missing, ex.FileNames);
             Assert.False(File.Exists(s.Path("out.tif")));
+
+            // An output that is already there stops the move, and the inputs are kept.
+            File.WriteAllText(s.Path("out.tif"), "");
+            Assert.ThrowsAny<IOException>(() => ImageTools.ClipPages(new[] { s.Path("a.tif") }, s.Path("out.tif"), true));
+            Assert.True(File.Exists(s.Path("a.tif")));
         }
 
         [Fact]
@@ -51,6 +56,12 @@ namespace BarcodeSplitterTests
             Assert.Equal(new[] { small }, options.InvalidFileNames.Cast<string>());
             Assert.Equal(1, DevExpressTools.GetPageCount(s.Path("out.tif")));
             Assert.Equal(s.Path("out.tif"), ImageTools.LastOutputFileName);
+
+            // With every input left out nothing is written.
+            options = new ClipPagesOptions(new[] { small }, s.Path("none.tif"), false) { InvalidFileHandling = InvalidFileHandling.ReplaceWithErrorPage };
+            ImageTools.ClipPages(options);
+            Assert.Equal(ImageOperationResult.InvalidFilesFound, options.Result);
+            Assert.False(File.Exists(s.Path("none.tif")));
 
             // A larger one becomes the notice page, which libgdiplus can't write as a 1-bit TIFF.
             options = new ClipPagesOptions(new[] { big }, s.Path("notice.tif"), false) { InvalidFileHandling = InvalidFileHandling.ReplaceWithErrorPage };

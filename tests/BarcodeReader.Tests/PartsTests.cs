@@ -84,6 +84,7 @@ namespace BarcodeSplitterTests
             Assert.Equal(new[] { "C", "b", "a" }, list.Select(b => b.Text));
             Assert.True(new Barcode { Text = "x", PageIndex = 1 }.Equals(new Barcode { Text = "X", PageIndex = 2 }));
             Assert.Equal(-1, new Barcode { Text = "a" }.CompareTo(null));
+            Assert.Single(new HashSet<Barcode> { new Barcode { Text = "x" }, new Barcode { Text = "X" } });
         }
 
         [Fact]

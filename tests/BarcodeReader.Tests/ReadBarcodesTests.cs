@@ -40,6 +40,15 @@ namespace BarcodeSplitterTests
             Barcode onPage2 = Assert.Single(results[1].Barcodes);
             Assert.Equal("PDF2", onPage2.Text);
             Assert.Equal(2, onPage2.PageIndex);
+
+            // A bitmap read after a PDF gives its own codes, not the PDF's.
+            using (SoftekBarcodeEngine engine = new SoftekBarcodeEngine("Default", null))
+            using (Bitmap page = Scans.Page("BMP"))
+            {
+                engine.ReadFromFile(pdf);
+                Assert.Equal(1, engine.ReadFromBitmap(page));
+                Assert.Equal("BMP", engine.GetBarcodeString(1));
+            }
         }
 
         [Fact]
@@ -88,7 +97,7 @@ namespace BarcodeSplitterTests
             string export = Directory.CreateDirectory(s.Path("export")).FullName;
             BarcodeReader reader = new BarcodeReader();
             Assert.Throws<Exception>(() => reader.ExportFiles(export, false, true));
-            reader.ReadBarcodes(new[] { s.Tif("scan_1.tif", "A1"), s.Tif("scan_2.tif") });
+            BarcodeResultCollection results = reader.ReadBarcodes(new[] { s.Tif("scan_1.tif", "A1"), s.Tif("scan_2.tif") });
 
             Assert.Equal(1, reader.ExportFiles(export, false, true));
             Assert.Equal(new[] { "A1_scan1.tif", "A1_scan1.xml" }, Scans.Names(export, "*"));
@@ -98,6 +107,7 @@ namespace BarcodeSplitterTests
             Assert.Equal(1, reader.ExportFiles(export, true, false));
             Assert.False(File.Exists(s.Path("scan_1.tif")));
             Assert.True(File.Exists(Path.Combine(export, "scan_1.tif")));
+            Assert.Equal(Path.Combine(export, "scan_1.tif"), results[0].FileName);
 
             reader.ReadBarcodes(new[] { s.Tif("c.tif", "../up") });
             Assert.Throws<Exception>(() => reader.ExportFiles(export, false, true));

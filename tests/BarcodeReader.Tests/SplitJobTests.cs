@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Belveza.Imaging.Barcode;
 using Belveza.Imaging.BarcodeLegacy;
 using Belveza.Imaging.DX;
@@ -81,17 +82,23 @@ namespace BarcodeSplitterTests
         [Fact]
         public void MultipageSplitsAFileAtItsBarcodePagesAndMovesOneWithoutBarcode()
         {
+            s.Pages("l.tif", null, "L2", null);
             s.Pages("m.tif", "M1", null, "M3");
             s.Pages("n.tif", null, null);
 
             split("-silent", "-multipage");
 
             string[] tifs = Scans.Names(outDir, "*.tif");
-            Assert.Equal(2, tifs.Length);
-            Assert.StartsWith("M1_", tifs[0]);
+            Assert.Equal(4, tifs.Length);
+            Assert.StartsWith("L2_", tifs[0]);
             Assert.Equal(2, pages(tifs[0]));
-            Assert.StartsWith("M3_", tifs[1]);
-            Assert.Equal(1, pages(tifs[1]));
+            Assert.StartsWith("M1_", tifs[1]);
+            Assert.Equal(2, pages(tifs[1]));
+            Assert.StartsWith("M3_", tifs[2]);
+            Assert.Equal(1, pages(tifs[2]));
+            // The page before L2 stays in front of it, as a document of its own.
+            Assert.StartsWith("NoBarcode_", tifs[3]);
+            Assert.Equal(1, pages(tifs[3]));
             Assert.True(File.Exists(Path.Combine(s.Dir, "NoBarcode", "n.tif")));
         }
 
@@ -131,7 +138,7 @@ namespace BarcodeSplitterTests
         }
 
         [Fact]
-        public void VariableSplitStartsADocumentAtEachNewBarcode()
+        public async Task VariableSplitStartsADocumentAtEachNewBarcode()
         {
             BarcodeResultCollection coll = new BarcodeResultCollection();
             foreach (string code in new[] { null, null, "A", null, "a", "B", null })
@@ -147,18 +154,25 @@ namespace BarcodeSplitterTests
 
             docs = new BarcodeSplitter(new BarcodeSplitOptions { SplitSameBarcodes = true }).PreviewDocuments(coll);
             Assert.Equal(new[] { 2, 2, 1, 2 }, docs.Select(d => d.Pages.Count));
+
+            // A minimum of 0, copied to the unset maximum, sets no fixed page count.
+            Task<BarcodeSplitPreviewResult[]> preview = Task.Run(() => new BarcodeSplitter(new BarcodeSplitOptions { DocMinPageCount = 0 }).PreviewDocuments(coll));
+            Assert.Same(preview, await Task.WhenAny(preview, Task.Delay(10000)));
+            Assert.Equal(new[] { 2, 3, 2 }, (await preview).Select(d => d.Pages.Count));
         }
 
         [Fact]
         public void RemoveBlankPagesDropsBlankPagesButNeverADocumentsFirst()
         {
-            s.BlankTif("0.tif");
-            s.BlankTif("1.tif");
-            s.Tif("a.tif", "X");
-            s.BlankTif("b.tif");
-            s.Tif("c.tif");
+            // A colon in the folder's name is no page suffix.
+            Directory.CreateDirectory(s.Path("scans:1"));
+            s.BlankTif("scans:1/0.tif");
+            s.BlankTif("scans:1/1.tif");
+            s.Tif("scans:1/a.tif", "X");
+            s.BlankTif("scans:1/b.tif");
+            s.Tif("scans:1/c.tif");
 
-            split("-silent", "-removeblankpages", "-blankpagesbackupdir=Blank", "-writemetafiles");
+            Program.Main(new[] { "-inputpath=" + s.Path("scans:1"), "-outputpath=" + outDir, "-wait=0", "-silent", "-removeblankpages", "-blankpagesbackupdir=Blank", "-writemetafiles" });
 
             string[] tifs = Scans.Names(outDir, "*.tif");
             Assert.StartsWith("NoBarcode_", tifs[0]);
@@ -220,6 +234,10 @@ namespace BarcodeSplitterTests
             Assert.DoesNotContain("#", es8);
             Assert.DoesNotContain("[KEY", es8);
             Assert.Contains("SHORTDESC=4711", es8);
+
+            // A document without barcode, written in silent mode, gets an empty key value.
+            new BarcodeSplitter(options).WriteBarcodeInfoFile(s.Path("none.tif"), new BarcodeSplitPreviewResult(), DateTime.Now);
+            Assert.Contains("SHORTDESC=\r\n", File.ReadAllText(s.Path("none.tif.es8")));
         }
 
         [Fact]

@@ -142,6 +142,7 @@ namespace Belveza.Imaging.BarcodecodeLib.Engines
 
 		public int ReadFromBitmap(Bitmap bmp)
 		{
+			m_barcodes = null;
 			return m_reader.ScanBarCodeFromBitmap(bmp);
 		}
 
@@ -153,7 +154,6 @@ namespace Belveza.Imaging.BarcodecodeLib.Engines
 		{
 			string dllDirectory = Path.GetDirectoryName(this.GetType().Assembly.Location);
 
-			SoftekBarcodeNet.BarcodeReader reader = new SoftekBarcodeNet.BarcodeReader(dllDirectory);
 			string profileFile = m_profileFileName;
 
 			if (string.IsNullOrEmpty(profileFile))
@@ -163,6 +163,8 @@ namespace Belveza.Imaging.BarcodecodeLib.Engines
 				{
 					profileFile = Path.Combine(Path.GetTempPath(), "sys.bcd.defaultsettings.xml");
 					Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream("Belveza.Imaging.Barcode.Xml.Profiles." + m_profileName + ".xml");
+					if (s == null) throw new FileNotFoundException(string.Format("Profile {0} not found!", m_profileName));
+					using (s)
 					using (FileStream fsDest = new FileStream(profileFile, FileMode.Create, FileAccess.Write, FileShare.Read))
 					{
 						int numBytesRead;
@@ -183,6 +185,7 @@ namespace Belveza.Imaging.BarcodecodeLib.Engines
 				if (!File.Exists(m_profileFileName)) throw new FileNotFoundException(string.Format("Profile file {0} not found!", m_profileFileName), m_profileFileName);
 			}
 
+			SoftekBarcodeNet.BarcodeReader reader = new SoftekBarcodeNet.BarcodeReader(dllDirectory);
 			reader.LoadXMLSettings(profileFile);
 			// These are set after LoadXMLSettings, so they override whatever the profile says for
 			// QR codes and multiple reads.
