@@ -31,7 +31,7 @@ namespace Belveza.Imaging.Barcode
         /// <summary>
         /// Percentage-style threshold used together with RemoveBlankPages.
         /// </summary>
-        private double m_blankPagesConfidence = 99.7;
+        private double m_blankPagesConfidence = GlobalConstants.BLANK_PAGES_CONFIDENCE;
         private int m_docMinPageCount = 0;
         /// <summary>
         /// Null means no maximum has been given; DocMinPageCount relies on this to copy its value.
@@ -77,7 +77,7 @@ namespace Belveza.Imaging.Barcode
         private bool m_ignoreArchiveFlag = false;
         private string m_lowMetaFields = null;
 
-        private float? m_renderDPI = 200f;
+        private float? m_renderDPI = GlobalConstants.RASTER_DEFAULT_DPI;
 
 
         #region CTOR

@@ -64,7 +64,7 @@ namespace Belveza.Imaging.Barcode
         /// Confidence threshold for calling a page blank, on the same scale as
         /// BarcodeSplitOptions.BlankPagesConfidence; the default is 99.7.
         /// </summary>
-        private double m_blankPagesConfidence = 99.7;
+        private double m_blankPagesConfidence = GlobalConstants.BLANK_PAGES_CONFIDENCE;
 
         [CmdLineInfo("confidence value for blank pages")]
         [XmlElement("blankpagesconfidence")]

@@ -30,7 +30,7 @@ namespace Belveza.Imaging.BarcodecodeLib.Engines
 
 		private List<Barcode.Barcode> m_barcodes = null;
 
-		private float m_renderDPI = 200.0f;
+		private float m_renderDPI = GlobalConstants.RASTER_DEFAULT_DPI;
 
 		/// <summary>
 		/// When renderDPI is null, PDF pages are rendered at 200 DPI. The reader is created and its
