@@ -31,16 +31,16 @@ namespace Belveza.Imaging.Barcode
             /// methods, and a plain path be added as a GroupFile with no group or page index.
             /// </summary>
             public static implicit operator string(GroupFile gf) { return gf.FileName; }
-            public static implicit operator GroupFile(string gf) { return new GroupFile() { FileName = gf }; }
+            public static implicit operator GroupFile(string fileName) { return new GroupFile() { FileName = fileName }; }
 
-            public static string[] ToStringArray(IList<GroupFile> enu)
+            public static string[] ToStringArray(IList<GroupFile> groupFiles)
             {
-                var tTargetEnu = new List<string>();
-                foreach (var tEnu in enu)
+                var fileNames = new List<string>();
+                foreach (var groupFile in groupFiles)
                 {
-                    tTargetEnu.Add(tEnu.FileName);
+                    fileNames.Add(groupFile.FileName);
                 }
-                return tTargetEnu.ToArray();
+                return fileNames.ToArray();
             }
 
             public override string ToString()
@@ -93,14 +93,14 @@ namespace Belveza.Imaging.Barcode
         {
             if (!string.IsNullOrEmpty(options.LogFileName))
             {
-                var tRep = log.Logger.Repository;
-                foreach (var tApp in tRep.GetAppenders())
+                var repository = log.Logger.Repository;
+                foreach (var appender in repository.GetAppenders())
                 {
-                    if (tApp is log4net.Appender.FileAppender)
+                    if (appender is log4net.Appender.FileAppender)
                     {
-                        var fA = (log4net.Appender.FileAppender)tApp;
-                        fA.File = options.LogFileName;
-                        fA.ActivateOptions();
+                        var fileAppender = (log4net.Appender.FileAppender)appender;
+                        fileAppender.File = options.LogFileName;
+                        fileAppender.ActivateOptions();
                     }
                 }
             }
@@ -120,22 +120,20 @@ namespace Belveza.Imaging.Barcode
             {
                 var files = options.GetInputFiles();
 
-                int wait = 100;
-                int iTotalSleep = 0;
-                DateTime lastwritetime = DateTime.MinValue;
-                var t2 = DateTime.Now;
+                int pollInterval = 100;
+                DateTime maxCreated = DateTime.MinValue;
+                var now = DateTime.Now;
                 BarcodeSplitter bs = new BarcodeSplitter(options);
 
-                // Loops until no file is locked and the newest write is at least options.Wait
-                // seconds old, e.g. with Wait = 5, a file last written 3 s ago holds the loop for
-                // about 2 s more. The file list is re-read each round so pages that arrive late
-                // are included.
-                while (!bs.CheckFileLock(files.ToArray(), ref lastwritetime)
-                    || (t2 - lastwritetime).TotalSeconds < options.Wait)
+                // Loops until no file is locked and the newest creation time is at least
+                // options.Wait seconds old, e.g. with Wait = 5, a file created 3 s ago holds the
+                // loop for about 2 s more. The file list is re-read each round so pages that
+                // arrive late are included.
+                while (!bs.CheckFileLock(files.ToArray(), ref maxCreated)
+                    || (now - maxCreated).TotalSeconds < options.Wait)
                 {
-                    Thread.Sleep(wait);
-                    iTotalSleep += wait;
-                    t2 = DateTime.Now;
+                    Thread.Sleep(pollInterval);
+                    now = DateTime.Now;
                     files = options.GetInputFiles();
                 }
 
@@ -167,18 +165,17 @@ namespace Belveza.Imaging.Barcode
                 }
 
                 Dictionary<string, Group> groups = new Dictionary<string, Group>();
-                var AlgoGroup = options.Groups;
                 var grpRegEx = !string.IsNullOrEmpty(options.GroupRegex) ? new Regex(options.GroupRegex) : null;
                 for (int i = 0; i < files.Length; i++)
                 {
-                    string tFileEnum = Path.GetFileName(files[i]);
-                    Group tGroup = null;
+                    string fileName = Path.GetFileName(files[i]);
+                    Group fileGroup = null;
                     // In multipage mode each file is its own document, keyed by file name.
                     if (options.Multipage)
                     {
-                        tGroup = new Group();
-                        tGroup.GroupFiles.Add(files[i]);
-                        groups.Add(tFileEnum, tGroup);
+                        fileGroup = new Group();
+                        fileGroup.GroupFiles.Add(files[i]);
+                        groups.Add(fileName, fileGroup);
                     }
                     else
                     {
@@ -189,77 +186,76 @@ namespace Belveza.Imaging.Barcode
                             // Without a regex the group is the file-name text before the first
                             // underscore, e.g. "4711_002.tif" gives "4711"; no page index is set,
                             // so pages sort by file name.
-                            groupId = tFileEnum.Split('_')[0];
+                            groupId = fileName.Split('_')[0];
                         }
                         else
                         {
                             // Files that do not match the regex are skipped entirely. Named groups
                             // "GroupId"/"PageIndex" are used first, positional groups 1 and 2
                             // otherwise.
-                            var m = grpRegEx.Match(tFileEnum);
+                            var m = grpRegEx.Match(fileName);
                             if (!m.Success) continue;
                             groupId = m.Groups["GroupId"].Value;
-                            var pageInd = m.Groups["PageIndex"].Value;
+                            var pageIndexText = m.Groups["PageIndex"].Value;
                             if (string.IsNullOrEmpty(groupId))
                             {
                                 groupId = m.Groups[1].Value;
-                                pageInd = m.Groups[2].Value;
+                                pageIndexText = m.Groups[2].Value;
                             }
                             // A non-numeric page index makes Convert.ToInt32 throw, which ends the
                             // whole run.
-                            if (!string.IsNullOrEmpty(pageInd))
-                                pageIndex = Convert.ToInt32(pageInd);
+                            if (!string.IsNullOrEmpty(pageIndexText))
+                                pageIndex = Convert.ToInt32(pageIndexText);
                         }
 
-                        if (AlgoGroup)
+                        if (options.Groups)
                         {
-                            if (groups.ContainsKey(groupId)) tGroup = groups[groupId];
-                            else groups.Add(groupId, tGroup = new Group());
+                            if (groups.ContainsKey(groupId)) fileGroup = groups[groupId];
+                            else groups.Add(groupId, fileGroup = new Group());
                         }
                         else
                         {
                             // Without grouping every file goes into a single group keyed by the
                             // first file's name.
                             if (groups.Count == 0)
-                                groups.Add(tFileEnum, tGroup = new Group());
+                                groups.Add(fileName, fileGroup = new Group());
                             else
-                                tGroup = groups.Values.ToArray()[0];
+                                fileGroup = groups.Values.ToArray()[0];
                         }
 
-                        tGroup.GroupFiles.Add(new GroupFile { FileName = files[i], PageIndex = pageIndex, GroupId = groupId });
+                        fileGroup.GroupFiles.Add(new GroupFile { FileName = files[i], PageIndex = pageIndex, GroupId = groupId });
 
                     }
                 }
 
-                foreach (var tGroup in groups.Values)
+                foreach (var fileGroup in groups.Values)
                 {
                     // Sorting sets the page order the barcode reader and splitter see.
-                    tGroup.GroupFiles.Sort();
+                    fileGroup.GroupFiles.Sort();
 
-                    t2 = DateTime.Now;
+                    now = DateTime.Now;
                     // Rechecks the lock and quiet time per group, since files may have changed
                     // while earlier groups were processed.
-                    while (!bs.CheckFileLock(GroupFile.ToStringArray(tGroup.GroupFiles), ref lastwritetime) || (t2 - lastwritetime).TotalSeconds < options.Wait)
+                    while (!bs.CheckFileLock(GroupFile.ToStringArray(fileGroup.GroupFiles), ref maxCreated) || (now - maxCreated).TotalSeconds < options.Wait)
                     {
-                        Thread.Sleep(wait);
-                        iTotalSleep += wait;
-                        t2 = DateTime.Now;
+                        Thread.Sleep(pollInterval);
+                        now = DateTime.Now;
                     }
 
                     br.BarcodeRegEx = options.BarcodeRegEx;
                     br.BarcodeType = options.BarcodeType;
                     if (!string.IsNullOrEmpty(options.ProfileName)) br.ProfileName = options.ProfileName;
 
-                    var sErrorFunction = "reading barcodes";
+                    var currentStep = "reading barcodes";
                     try
                     {
                         // The reader takes all pages of the group as one newline-separated string.
-                        var barResults = br.ReadBarcodes(string.Join("\n", GroupFile.ToStringArray(tGroup.GroupFiles)), options.RenderDPI);
+                        var barResults = br.ReadBarcodes(string.Join("\n", GroupFile.ToStringArray(fileGroup.GroupFiles)), options.RenderDPI);
 
                         var sawBarcode = false;
-                        foreach (BarcodeResult tBarRes in barResults)
+                        foreach (BarcodeResult barcodeResult in barResults)
                         {
-                            if (tBarRes.Barcodes.Count > 0)
+                            if (barcodeResult.Barcodes.Count > 0)
                             {
                                 sawBarcode = true;
                                 break;
@@ -272,7 +268,7 @@ namespace Belveza.Imaging.Barcode
                         {
                             string noBarCodeDir = options.CompletePath(options.NoBarcodeDir, true);
                             if (log.IsInfoEnabled) log.InfoFormat("No barcode found in files. Moving to NoBarcode directory " + noBarCodeDir);
-                            foreach (var file in tGroup.GroupFiles)
+                            foreach (var file in fileGroup.GroupFiles)
                             {
                                 try
                                 {
@@ -303,10 +299,10 @@ namespace Belveza.Imaging.Barcode
                             }
                         }
 
-                        var tState = bs.PreviewDocuments(barResults);
+                        var previewResults = bs.PreviewDocuments(barResults);
                         // Updated before clipping so the error log names the step that failed.
-                        sErrorFunction = "clipping documents";
-                        bs.ClipDocuments(tState);
+                        currentStep = "clipping documents";
+                        bs.ClipDocuments(previewResults);
                     }
                     catch (Exception exc)
                     {
@@ -331,7 +327,7 @@ namespace Belveza.Imaging.Barcode
                             }
                         }
 
-                        foreach (var file in tGroup.GroupFiles)
+                        foreach (var file in fileGroup.GroupFiles)
                         {
                             try
                             {
@@ -358,7 +354,7 @@ namespace Belveza.Imaging.Barcode
                             }
                         }
                         // Logged after the files are moved, so the move outcome is logged first.
-                        if (log.IsErrorEnabled) log.ErrorFormat("Error while {0}: {1}", sErrorFunction, exc.Message);
+                        if (log.IsErrorEnabled) log.ErrorFormat("Error while {0}: {1}", currentStep, exc.Message);
                     }
                 }
             }
