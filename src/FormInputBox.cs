@@ -62,63 +62,63 @@ namespace Belveza.Imaging.Barcode
         /// </summary>
         private int isValidNumber()
         {
-            int rVal = -1;
-            string t = txtBarcodeNumber.Text;
-            string n = "";
-            if (t.Length > 0)
+            int result = -1;
+            string text = txtBarcodeNumber.Text;
+            string failedCheck = "";
+            if (text.Length > 0)
             {
-                string q = t;
-                if (t.Length > 7)
+                string digitPart = text;
+                if (text.Length > 7)
                 {
-                    q = t.Substring(0, 7);
+                    digitPart = text.Substring(0, 7);
                 }
-                for (int iPos = 0; iPos < q.Length; iPos++)
+                for (int iPos = 0; iPos < digitPart.Length; iPos++)
                 {
-                    if (!(Char.IsDigit(q[iPos])))
+                    if (!(Char.IsDigit(digitPart[iPos])))
                     {
-                        rVal = 1;
-                        n = "Nummernprüfung";
+                        result = 1;
+                        failedCheck = "Nummernprüfung";
                         break;
                     }
                 }
-                if (n == System.String.Empty && !(t.Length < 4))
+                if (failedCheck == System.String.Empty && !(text.Length < 4))
                 {
                     // Reads the first 4 digits as MMdd, e.g. "0230..." fails because 30 February
                     // is not a date; "0229" passes only in a leap year.
-                    string rVar = System.DateTime.Now.Year.ToString() + t.Substring(0, 4);
+                    string dateText = System.DateTime.Now.Year.ToString() + text.Substring(0, 4);
                     DateTime dt = DateTime.MinValue;
-                    if (!DateTime.TryParseExact(rVar, "yyyyMMdd", null, System.Globalization.DateTimeStyles.None, out dt))
+                    if (!DateTime.TryParseExact(dateText, "yyyyMMdd", null, System.Globalization.DateTimeStyles.None, out dt))
                     {
-                        rVal = 2;
-                        n = "Datum";
+                        result = 2;
+                        failedCheck = "Datum";
                     }
                 }
                 // A text of 8 or more characters is accepted once the checks above pass;
                 // characters after the seventh are not checked for digits.
-                if (n == System.String.Empty && !(t.Length < 8))
+                if (failedCheck == System.String.Empty && !(text.Length < 8))
                 {
-                    rVal = 0;
+                    result = 0;
                 }
             }
             //Fehlermeldung setzen
-            if (n == System.String.Empty)
+            if (failedCheck == System.String.Empty)
             {
                 lblErrorDisplay.Visible = false;
             }
             else
             {
-                lblErrorDisplay.Text = "Keine gültige Eingabe (" + n + ")";
+                lblErrorDisplay.Text = "Keine gültige Eingabe (" + failedCheck + ")";
                 lblErrorDisplay.Visible = true;
             }
-            if (rVal == 0)
+            if (result == 0)
             {
                 cmdOK.Enabled = true;
-                return rVal;
+                return result;
             }
             else
             {
                 cmdOK.Enabled = false;
-                return rVal;
+                return result;
             }
         }
 
