@@ -38,11 +38,11 @@ namespace Belveza.Imaging.Barcode
             Dictionary<string, string> ret = new Dictionary<string, string> (StringComparer.CurrentCultureIgnoreCase);
             if (!String.IsNullOrEmpty(value))
             {
-                string[] tmp = value.Split(new string[] { m_delimiter }, StringSplitOptions.None);
+                string[] parts = value.Split(new string[] { m_delimiter }, StringSplitOptions.None);
                 int i = 0;
-                while (i < tmp.Length)
+                while (i < parts.Length)
                 {
-                    string key = tmp[i];
+                    string key = parts[i];
 
                     // With a field delimiter, each part is "key<fd>value", split only at the first
                     // occurrence. Parts without it, or with an empty key or value, are dropped.
@@ -50,10 +50,10 @@ namespace Belveza.Imaging.Barcode
                     {
                         if (key.Contains(m_fieldDelimiter))
                         {
-                            string[] tmpl = key.Split(new string[] { m_fieldDelimiter }, 2, StringSplitOptions.RemoveEmptyEntries);
-                            if (tmpl.Length == 2)
+                            string[] keyAndValue = key.Split(new string[] { m_fieldDelimiter }, 2, StringSplitOptions.RemoveEmptyEntries);
+                            if (keyAndValue.Length == 2)
                             {
-                                ret[tmpl[0]] = tmpl[1];
+                                ret[keyAndValue[0]] = keyAndValue[1];
                             }
                         }
                         i++;
@@ -62,13 +62,12 @@ namespace Belveza.Imaging.Barcode
                     {
                         // Without a field delimiter, parts pair up in turn: "a#1#b#2" gives a=1
                         // and b=2. A trailing odd part is ignored, and an empty key is skipped.
-                        if ((i + 1) < tmp.Length)
+                        if ((i + 1) < parts.Length)
                         {
-                            string key2 = tmp[i];
-                            string value2 = tmp[i + 1];
-                            if (!String.IsNullOrEmpty(key2))
+                            string fieldValue = parts[i + 1];
+                            if (!String.IsNullOrEmpty(key))
                             {
-                                ret[key2] = value2;
+                                ret[key] = fieldValue;
                             }
                         }
                         i += 2;

@@ -31,7 +31,7 @@ namespace Belveza.Imaging.Barcode
         public Stack[] GetStacks()
         {
             // Stack names are grouped case-insensitively, so "DOC…" and "doc…" land in one stack.
-            Dictionary<string, Stack> d = new Dictionary<string, Stack>(StringComparer.CurrentCultureIgnoreCase);
+            Dictionary<string, Stack> stacks = new Dictionary<string, Stack>(StringComparer.CurrentCultureIgnoreCase);
 
             foreach (string fileName in Directory.GetFiles(m_inputDir))
             {
@@ -49,28 +49,28 @@ namespace Belveza.Imaging.Barcode
                         {
                             string stackName = m.Groups[1].Value;
                             string pageIndex = m.Groups[2].Value;
-                            Stack st = null;
+                            Stack stack = null;
 
-                            if (d.ContainsKey(stackName))
+                            if (stacks.ContainsKey(stackName))
                             {
-                                st = d[stackName];
+                                stack = stacks[stackName];
                             }
                             else
                             {
-                                st = new Stack() { Name = stackName };
-                                d.Add(stackName, st);
+                                stack = new Stack() { Name = stackName };
+                                stacks.Add(stackName, stack);
                             }
 
-                            StackFile sf = new StackFile() { FileName = fileName };
+                            StackFile stackFile = new StackFile() { FileName = fileName };
 
                             if (!String.IsNullOrEmpty(pageIndex))
                             {
                                 // Leading zeros parse away, e.g. "007" gives 7 and "000"
                                 // gives 0.
-                                sf.PageIndex = Convert.ToInt32(pageIndex);
+                                stackFile.PageIndex = Convert.ToInt32(pageIndex);
                             }
 
-                            st.Files.Add(sf);
+                            stack.Files.Add(stackFile);
                         }                                               
                     }                
             }
@@ -78,7 +78,7 @@ namespace Belveza.Imaging.Barcode
 
 
             // Stack order follows dictionary order and is not sorted by name.
-            return d.Values.ToArray();
+            return stacks.Values.ToArray();
         }
     }
 }
