@@ -26,15 +26,11 @@ namespace Belveza.Imaging.Barcode
 		/// <param name="options">Input files, output file and handling of invalid files</param>
 	    public static void ClipPages(ClipPagesOptions options)
 		{
-			// The elapsed tick count is computed at the end but never read; it has no effect on
-			// the result.
-			int ticks = Environment.TickCount;
-
             // The merged TIFF is first written under a unique name in the TMP folder and only
             // moved to the requested output name once every page has been added.
-            string outputfilename = System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("TMP"),
-                                                           System.Guid.NewGuid() + "_" +
-                                                           DateTime.Now.ToFileTimeUtc() + ".tif");     //created temp filename in local paths
+            string tempFileName = System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("TMP"),
+                                                         System.Guid.NewGuid() + "_" +
+                                                         DateTime.Now.ToFileTimeUtc() + ".tif");     //created temp filename in local paths
             // Slot 0 holds the save flag and slot 1 the compression, and both are refilled for
             // every frame written.
             EncoderParameters ep = new EncoderParameters(2);
@@ -45,10 +41,10 @@ namespace Belveza.Imaging.Barcode
 
             // A GUID-based name should never collide, but any leftover file is made writable and
             // removed so Save can create it fresh.
-            if (System.IO.File.Exists(outputfilename))
+            if (System.IO.File.Exists(tempFileName))
 			{
-				System.IO.File.SetAttributes(outputfilename, System.IO.FileAttributes.Normal);
-				System.IO.File.Delete(outputfilename);
+				System.IO.File.SetAttributes(tempFileName, System.IO.FileAttributes.Normal);
+				System.IO.File.Delete(tempFileName);
 			}
 
             // All inputs are checked before any work starts, so a missing file fails the whole
@@ -102,7 +98,7 @@ namespace Belveza.Imaging.Barcode
                                 {
                                     ep.Param[0] = new EncoderParameter(Encoder.SaveFlag, (long)EncoderValue.MultiFrame);
                                     newImage = appendImage;
-                                    newImage.Save(outputfilename, ImageTools.LookupImageCodec("image/tiff"), ep);
+                                    newImage.Save(tempFileName, ImageTools.LookupImageCodec("image/tiff"), ep);
                                 }
                                 else
                                 {
@@ -142,14 +138,14 @@ namespace Belveza.Imaging.Barcode
                                     Graphics g = Graphics.FromImage(bmp);
                                     bmp.SetResolution(300, 300);
 
-                                    Font f = new Font("Arial", 50, FontStyle.Bold);
-                                    Font f2 = new Font("Arial", 30, FontStyle.Regular);
+                                    Font captionFont = new Font("Arial", 50, FontStyle.Bold);
+                                    Font textFont = new Font("Arial", 30, FontStyle.Regular);
 
                                     StringFormat format = new StringFormat(StringFormat.GenericTypographic);
                                     format.Alignment = StringAlignment.Center;
 
                                     g.Clear(Color.White);
-                                    g.DrawString(options.ErrPageCaption, f, Brushes.Black, new RectangleF(0, 300, bmp.Width, 50), format);
+                                    g.DrawString(options.ErrPageCaption, captionFont, Brushes.Black, new RectangleF(0, 300, bmp.Width, 50), format);
 
                                     // The five blank lines leave a gap between the notice text and
                                     // the location block; each line is drawn 45 pixels apart
@@ -168,11 +164,11 @@ namespace Belveza.Imaging.Barcode
                                         // caption texts would otherwise be drawn as stray
                                         // characters.
                                         lineArray[ind] = lineArray[ind].Replace("\r", "");
-                                        g.DrawString(lineArray[ind], f2, Brushes.Black, new RectangleF(0, 500 + 45 * ind, bmp.Width, 45), format);
+                                        g.DrawString(lineArray[ind], textFont, Brushes.Black, new RectangleF(0, 500 + 45 * ind, bmp.Width, 45), format);
                                     }
 
                                     g.Dispose();
-                                    f.Dispose(); f2.Dispose(); format.Dispose();
+                                    captionFont.Dispose(); textFont.Dispose(); format.Dispose();
 
                                     // The notice is reduced to 1 bit per pixel so it can be stored
                                     // with CCITT4 like scanned black and white pages.
@@ -187,7 +183,7 @@ namespace Belveza.Imaging.Barcode
                                         // becomes the save target and is disposed with it at the
                                         // end, not here.
                                         newImage = bw;
-                                        newImage.Save(outputfilename, ImageTools.LookupImageCodec("image/tiff"), ep);
+                                        newImage.Save(tempFileName, ImageTools.LookupImageCodec("image/tiff"), ep);
                                     }
                                     else
                                     {
@@ -214,7 +210,7 @@ namespace Belveza.Imaging.Barcode
 				newImage.Dispose();
 
                 // File.Move throws if the output name already exists.
-                System.IO.File.Move(outputfilename, options.OutputFileName);
+                System.IO.File.Move(tempFileName, options.OutputFileName);
                 LastOutputFileName = options.OutputFileName;
 
                 // Inputs are deleted only after the merged file has been moved into place.
@@ -226,11 +222,9 @@ namespace Belveza.Imaging.Barcode
 			catch(Exception ex)
 			{
                 if (newImage != null) newImage.Dispose();
-                File.Delete(outputfilename);
+                File.Delete(tempFileName);
                 throw ex;
 			}
-
-			ticks = Environment.TickCount - ticks;
 		}
 
         /// <summary>
@@ -257,7 +251,6 @@ namespace Belveza.Imaging.Barcode
 		{
 			BitmapData srcbmd, dstbmd;
 			Bitmap dstImg = null;
-			int ticks;
 
             //the pixels are read as 4 bytes each, so other formats are converted to 32 bit first
             if (img.PixelFormat!=PixelFormat.Format32bppPArgb)
@@ -281,8 +274,6 @@ namespace Belveza.Imaging.Barcode
             dstImg.SetResolution(img.HorizontalResolution,img.VerticalResolution);
             dstbmd = dstImg.LockBits(new Rectangle(0, 0, img.Width, img.Height), ImageLockMode.ReadWrite, PixelFormat.Format1bppIndexed);
 
-            ticks = Environment.TickCount;
-
             for (int j = 0; j < img.Height; j++)
 			{
                 for (int i = 0; i < img.Width; i++)
@@ -290,17 +281,16 @@ namespace Belveza.Imaging.Barcode
                     // Stride is used for the row offset because rows can be padded beyond Width
                     // times 4 bytes.
                     int pos = j * srcbmd.Stride + i * 4;
-                    Color c_tmp = Color.FromArgb((int)System.Runtime.InteropServices.Marshal.ReadByte(srcbmd.Scan0, pos + 3),
-                                                  (int)System.Runtime.InteropServices.Marshal.ReadByte(srcbmd.Scan0, pos + 2),
-                                                  (int)System.Runtime.InteropServices.Marshal.ReadByte(srcbmd.Scan0, pos + 1),
-                                                  (int)System.Runtime.InteropServices.Marshal.ReadByte(srcbmd.Scan0, pos));
+                    Color color = Color.FromArgb(Marshal.ReadByte(srcbmd.Scan0, pos + 3),
+                                                  Marshal.ReadByte(srcbmd.Scan0, pos + 2),
+                                                  Marshal.ReadByte(srcbmd.Scan0, pos + 1),
+                                                  Marshal.ReadByte(srcbmd.Scan0, pos));
 					// Brightness above 0.5 becomes white; exactly 0.5 and below stay black.
-					if(c_tmp.GetBrightness()>0.5)					
+					if(color.GetBrightness()>0.5)					
 						setIndexedPixel(i, j, dstbmd, true);						
 					//else black background already defined					
 				}
 			}
-			ticks = Environment.TickCount - ticks;
             img.UnlockBits(srcbmd);
             dstImg.UnlockBits(dstbmd);
             if (img.PixelFormat != PixelFormat.Format32bppPArgb) img.Dispose(); // the 32 bit copy made above
@@ -390,11 +380,11 @@ namespace Belveza.Imaging.Barcode
             // Perform a read-modify-write operation.
             byte cell = Marshal.ReadByte(bmd.Scan0, cellOffs);
             // The leftmost pixel is the high bit, e.g. x = 10 gives byte 1 and mask 0x20.
-            byte testcell = (byte)(0x80 >> (x & 0x7));
+            byte mask = (byte)(0x80 >> (x & 0x7));
             if(pixel)
-                cell |= testcell;                        
+                cell |= mask;                        
             else
-                cell &= (byte)(testcell ^ 0xff);            
+                cell &= (byte)(mask ^ 0xff);            
 
             Marshal.WriteByte(bmd.Scan0, cellOffs, cell);            
         }
