@@ -71,9 +71,9 @@ namespace Belveza.Imaging.Barcode
             public Barcode[] GetBarcodes(bool duplicateCheck)
             {
                 List<Barcode> ret = new List<Barcode>();
-                foreach (BarcodeResult departmentResult in Results)
+                foreach (BarcodeResult result in Results)
                 {
-                    foreach (Barcode item in departmentResult.Barcodes)
+                    foreach (Barcode item in result.Barcodes)
                     {
                         if (!duplicateCheck || !ret.Contains(item)) 
                         { ret.Add(item); break; }
@@ -467,11 +467,11 @@ namespace Belveza.Imaging.Barcode
 
 
                 Match match = pageIndexRegex.Match(firstFileName);
-                bool singleFilePages = false;
+                bool hasPageSuffix = false;
                 if (match.Success)
                 {
                     firstFileName = firstFileName.Substring(0, firstFileName.Length - match.Value.Length);
-                    singleFilePages = true;
+                    hasPageSuffix = true;
                 }
 
 
@@ -506,7 +506,7 @@ namespace Belveza.Imaging.Barcode
                     Directory.CreateDirectory(outputDir);
                 }
 
-                bool isSingleFilePages = item.IsSingleFile();
+                bool isSingleFile = item.IsSingleFile();
 
                 string outBarcode = String.IsNullOrEmpty(barcode) ? "NoBarcode" : barcode;
 
@@ -520,9 +520,9 @@ namespace Belveza.Imaging.Barcode
                 // This is true whenever the source already has the target extension, TIF or PDF.
                 // In that case a single whole file is moved or copied as is, with no re-encoding
                 // and no blank-page removal.
-                bool isOutputTif = firstFileName.EndsWith(ext, true, null);
+                bool hasOutputExtension = firstFileName.EndsWith(ext, true, null);
 
-                if (isSingleFilePages && isOutputTif && !singleFilePages)
+                if (isSingleFile && hasOutputExtension && !hasPageSuffix)
                 {
                     if ((m_clipOptions.DeleteFiles || m_clipOptions.ArchiveFiles))
                     {
@@ -625,7 +625,7 @@ namespace Belveza.Imaging.Barcode
 
                         item.ResultFileName = targetFileName;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         File.Delete(targetFileName);
                     }
@@ -722,7 +722,7 @@ namespace Belveza.Imaging.Barcode
                         }
                     }
                 }
-                catch (Exception ex) 
+                catch (Exception) 
                 { 
                     
                 }
@@ -736,10 +736,10 @@ namespace Belveza.Imaging.Barcode
                 string ext = Path.GetExtension(m_clipOptions.ExitScript).ToLower();
                 if (ext == ".ps1")
                 {
-                    string powershellPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                    string assemblyDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                     string psFileName = null;
                     if (!Path.IsPathRooted(m_clipOptions.ExitScript))
-                        psFileName = Path.Combine(powershellPath, m_clipOptions.ExitScript);
+                        psFileName = Path.Combine(assemblyDir, m_clipOptions.ExitScript);
                     else psFileName = m_clipOptions.ExitScript;
 
                     System.Diagnostics.ProcessStartInfo pInfo = new System.Diagnostics.ProcessStartInfo();
@@ -785,7 +785,7 @@ namespace Belveza.Imaging.Barcode
                     if (creationDate > maxCreated) maxCreated = creationDate;
 
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     ret = false;
                 }
@@ -813,15 +813,15 @@ namespace Belveza.Imaging.Barcode
                     templateName = "ES8TemplateFileNoKey";
                 }
 
-                string tmpFileName = typeof(BarcodeSplitter).Namespace + ".Resources." + templateName + ".txt";
+                string templateResourceName = typeof(BarcodeSplitter).Namespace + ".Resources." + templateName + ".txt";
                 DateTime docDate = DateTime.UtcNow;
                 string barcode = res.Barcode == null ? String.Empty : res.Barcode.ToString();
-                Regex barcodeRegex = new Regex("#(?<Name>[a-zA-Z]+)");
+                Regex tokenRegex = new Regex("#(?<Name>[a-zA-Z]+)");
                 CultureInfo ci = new CultureInfo("de-DE");
 
                 Guid guid = Guid.NewGuid();
 
-                string ouputFileName = baseFileName + ".es8";
+                string outputFileName = baseFileName + ".es8";
 
                 List<string> additionalKeys = new List<string>();
                 if (!String.IsNullOrEmpty(m_clipOptions.MetaOtherKeys))
@@ -830,17 +830,17 @@ namespace Belveza.Imaging.Barcode
                     // count that is not a multiple of 3 throws.
                     additionalKeys.AddRange(m_clipOptions.MetaOtherKeys.Split('¶'));
                 }
-                using (Stream tmpFile = typeof(BarcodeSplitter).Assembly.GetManifestResourceStream(tmpFileName))
+                using (Stream templateStream = typeof(BarcodeSplitter).Assembly.GetManifestResourceStream(templateResourceName))
                 {
-                    using (StreamReader reader = new StreamReader(tmpFile))
+                    using (StreamReader reader = new StreamReader(templateStream))
                     {
                         string content = reader.ReadToEnd();
                         // Unknown #Name tokens in the template are replaced with an empty string.
-                        content = barcodeRegex.Replace(content, (Match m)=>
+                        content = tokenRegex.Replace(content, (Match m)=>
                                                          {
                                                              string value = string.Empty;
-                                                             string ret = m.Groups["Name"].Value;
-                                                             switch (ret)
+                                                             string name = m.Groups["Name"].Value;
+                                                             switch (name)
                                                              {
                                                                  case "DocType":
                                                                      value = m_clipOptions.DocType;
@@ -852,7 +852,7 @@ namespace Belveza.Imaging.Barcode
                                                                     value = docDate.ToString("yyyyMMddHHmmss");
                                                                     break;
                                                                  case "Guid":
-                                                                    value = "(" + guid.ToString().ToString().ToUpper() + ")";
+                                                                    value = "(" + guid.ToString().ToUpper() + ")";
                                                                     break;
                                                                  case "KeyValue":
                                                                     value = barcode;
@@ -883,7 +883,7 @@ namespace Belveza.Imaging.Barcode
 
                         // The text is written as UTF-8 without a BOM.
                         Encoding targetEncoding = new UTF8Encoding(false);
-                        File.WriteAllText(ouputFileName, content, targetEncoding);
+                        File.WriteAllText(outputFileName, content, targetEncoding);
 
 
                     }
