@@ -461,7 +461,7 @@ namespace Belveza.Imaging.Barcode
 					{
 						bool cont = false;
 						string barcodeValue = eng.GetBarcodeString(j).Trim();
-						var btObj = eng.GetBarcode(j);
+						var barcodeObj = eng.GetBarcode(j);
 
 						if (regExs != null && !isRegExMatch(regExs, barcodeValue))
 						{
@@ -469,25 +469,23 @@ namespace Belveza.Imaging.Barcode
 						}
 
 						if (!string.IsNullOrEmpty(m_barcodeType))
-							if (!m_barcodeType.ToLower().Contains(btObj.Type.ToLower()))
+							if (!m_barcodeType.ToLower().Contains(barcodeObj.Type.ToLower()))
 								continue;
 
 						if (log.IsInfoEnabled) log.InfoFormat("Found barcode {0}", barcodeValue);
-
-						var bTmp = eng.GetBarcode(j);
 
 						// Only the first barcode is offered for validation. If it is filtered out,
 						// no dialog appears. Cancel stops adding this file's barcodes.
 						if (j == 1 && (m_appendPagesMode & AppendPagesMode.ValidateBarcode) == AppendPagesMode.ValidateBarcode)
 						{
-							using (FormInputBox dlg = new FormInputBox() { BarcodeNumber = bTmp.Text })
+							using (FormInputBox dlg = new FormInputBox() { BarcodeNumber = barcodeObj.Text })
 							{
 								if (dlg.ShowDialog() == DialogResult.OK)
 								{
-									if (dlg.BarcodeNumber != bTmp.Text)
+									if (dlg.BarcodeNumber != barcodeObj.Text)
 									{
-										bTmp.Text = dlg.BarcodeNumber;
-										bTmp.Type = "MANUAL-CORRECTED";
+										barcodeObj.Text = dlg.BarcodeNumber;
+										barcodeObj.Type = "MANUAL-CORRECTED";
 									}
 								}
 								else
@@ -500,7 +498,7 @@ namespace Belveza.Imaging.Barcode
 								break;
 							}
 						}
-						barcodeResult.Barcodes.Add(bTmp);
+						barcodeResult.Barcodes.Add(barcodeObj);
 					}
 				}
 
