@@ -39,7 +39,7 @@ namespace Belveza.Imaging.Barcode
         private int? m_docMaxPageCount = null;
         private bool m_deleteFiles = false;
         private string m_deleteAddExtension = null;
-        private bool m_detectBlankPages = false;
+        private bool m_removeBlankPages = false;
         private string m_docType = null;
         private string m_metaFileFormat = null;
         private int m_metaKeyIndex = 0;
@@ -68,7 +68,7 @@ namespace Belveza.Imaging.Barcode
         private string m_noBarcodeDir = "NoBarcode";
         private string m_logFileName = null;
         private bool m_enableDisplayName = false;
-        private string m_regexGroup = null;
+        private string m_groupRegex = null;
         private bool m_joinSameBarcodes = false;
         private bool m_statusOnly = false;
         private int m_jpegQuality = 93;
@@ -237,8 +237,8 @@ namespace Belveza.Imaging.Barcode
         [XmlElement("removeblankpages")]
         public bool RemoveBlankPages
         {
-            get { return m_detectBlankPages; }
-            set { m_detectBlankPages = value; }
+            get { return m_removeBlankPages; }
+            set { m_removeBlankPages = value; }
         }
 
         [CmdLineInfo("Minimum page count for a document")]
@@ -457,8 +457,8 @@ namespace Belveza.Imaging.Barcode
         [XmlElement("groupregex")]
         public string GroupRegex
         {
-            get { return m_regexGroup; }
-            set { m_regexGroup = value; }
+            get { return m_groupRegex; }
+            set { m_groupRegex = value; }
         }
 
         [CmdLineInfo("use tick count value instead of barcode for output file name")]
@@ -600,17 +600,17 @@ namespace Belveza.Imaging.Barcode
                     // A scan is held back while a sibling metadata or error file with the same
                     // base name exists, e.g. "scan01.pdf" is skipped if "scan01.xml",
                     // "scan01.json", "scan01.xml.err" or "scan01.json.err" is present.
-                    string errorFileNameXml = Path.Combine(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file) + ".xml");
-                    string errorFileNameJson = Path.Combine(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file) + ".json");
+                    string metaFileNameXml = Path.Combine(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file) + ".xml");
+                    string metaFileNameJson = Path.Combine(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file) + ".json");
 
-                    string mdErrorXml = errorFileNameXml + ".err";
-                    string mdErrorJson = errorFileNameJson + ".err";
+                    string mdErrorXml = metaFileNameXml + ".err";
+                    string mdErrorJson = metaFileNameJson + ".err";
 
                     // Only .pdf, .tif and .tiff are accepted; the extension was lowered first, so
                     // "SCAN.PDF" also matches.
                     if(fileExtension.Equals(".pdf") || fileExtension.Equals(".tiff") || fileExtension.Equals(".tif"))
                     {
-                        if (!File.Exists(errorFileNameXml) && !File.Exists(errorFileNameJson) && !File.Exists(mdErrorXml) && !File.Exists(mdErrorJson))
+                        if (!File.Exists(metaFileNameXml) && !File.Exists(metaFileNameJson) && !File.Exists(mdErrorXml) && !File.Exists(mdErrorJson))
                             filteredFiles.Add(file);
                     }
                 }
